@@ -3,6 +3,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
+using GallebexRpg.Minigames.Robot;
 
 /// <summary>
 /// Single-selection controller: tracks one ActionBlockUI, shows the parameters panel under it and

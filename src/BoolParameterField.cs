@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using GallebexRpg.Minigames.Robot;
 
 public class BoolParameterField : MonoBehaviour, IParameterField
 {

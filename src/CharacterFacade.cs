@@ -1,4 +1,5 @@
 using UnityEngine;
+using GallebexRpg.Core;
 
 [RequireComponent(typeof(MovementController))]
 public class CharacterFacade : MonoBehaviour

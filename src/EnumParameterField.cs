@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using GallebexRpg.Minigames.Robot;
 using System.Collections.Generic;
 
 public class EnumParameterField : MonoBehaviour, IParameterField

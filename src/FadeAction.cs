@@ -15,12 +15,13 @@ public class FadeAction : EventActionComponent
     public UnityEvent onFadeEnd;
 
     /// <summary>
-    /// Never reset to false, so a second Execute ends after its first frame.
+    /// Set by OnFadeEnd and reset when Execute starts, so every run waits for its own fade.
     /// </summary>
     private bool isEnd;
     
     public override IEnumerator Execute(EventContext ctx)
     {
+        isEnd = false;
         // Subscribed before Fade() so the callbacks are in place before the fade begins.
         fadeControl.OnFade += Fade;
         fadeControl.OnFadeEnd += OnFadeEnd;

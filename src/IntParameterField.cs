@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using GallebexRpg.Minigames.Robot;
 
 public class IntParameterField : MonoBehaviour, IParameterField
 {

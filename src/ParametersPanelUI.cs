@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using GallebexRpg.Minigames.Robot;
 
 public class ParametersPanelUI : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Object = UnityEngine.Object;
+using GallebexRpg.Core;
 
 [DisallowMultipleComponent]
 public class PlayerInputHandler_Legacy : MonoBehaviour, IMovementInput

@@ -94,12 +94,10 @@ public class ProgrammingManager : MonoBehaviour
         }
         libraryUI.BuildFromSource(robotActionsFilteredById);
 
-        // Saved actions are rebuilt only when a file exists and parses; otherwise the panel is
-        // left as it was.
-        if (robotProgram.LoadFromJsonFile())
-        {
-            panelController.BuildActions(robotProgram);
-        }
+        // Saved actions are loaded when a file exists and parses; the panel is built from the
+        // program either way, so a robot without a file does not show the previous robot's blocks.
+        robotProgram.LoadFromJsonFile();
+        panelController.BuildActions(robotProgram);
     }
 
     public event Action OnStartProgramming;

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
+using GallebexRpg.Shop;
 
 /// <summary>
 /// UI-контроллер магазина.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using GallebexRpg.Shop;
 
 /// <summary>
 /// Торговец. Может продавать игроку и/или покупать у игрока.
