@@ -66,7 +66,7 @@ public class DialogueTests
         manager.OnDialogueComplete += completed.Add;
 
         manager.PlayDialogue(dlg, npc);
-        player.SetInput(Vector2.right);
+        player.SetInput(new Vector2(1f, 0f));
         EngineHost.Run(0.3f);
 
         Assert.Equal((dlg, npc), startedWith);
@@ -103,7 +103,7 @@ public class DialogueTests
         Assert.Equal(new[] { dlg }, completed);
         Assert.False(manager.IsPlaying());
         Assert.Null(manager.CurrentDialogue);
-        player.SetInput(Vector2.right);
+        player.SetInput(new Vector2(1f, 0f));
         EngineHost.Run(0.5f);
         Assert.True(player.transform.position.x > 0.1f);
     }
@@ -215,7 +215,7 @@ public class DialogueTests
         Assert.Null(manager.CurrentDialogue);
         Assert.Equal(new[] { a }, started);
         Assert.Empty(completed);
-        player.SetInput(Vector2.right);
+        player.SetInput(new Vector2(1f, 0f));
         EngineHost.Run(0.5f);
         Assert.True(player.transform.position.x > 0.1f);
     }

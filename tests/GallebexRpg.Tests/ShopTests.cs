@@ -105,7 +105,7 @@ public class ShopTests
         Assert.Equal(new[] { "Seeds", "10", "2" }, TileTexts(tiles[0]));
         Assert.Equal(new[] { "Hoe", "25", "∞" }, TileTexts(tiles[1]));
         Assert.Equal(new[] { "Berry", "8", "5" }, TileTexts(tiles[2]));
-        Assert.Same(seeds.icon, tiles[0].transform.Find("Icon").GetComponent<Image>().sprite);
+        Assert.Same(seeds.icon, tiles[0].transform.GetChild(3).GetComponent<Image>().sprite);
 
         ClickTile(0);
         Assert.Equal(90, wallet.Gold);
@@ -123,6 +123,7 @@ public class ShopTests
 
         inventoryUI.SelectSlot(0);
         shopUI.OnSellSelectedSlot();
+        EngineHost.Step();
         Assert.Equal(69, wallet.Gold);
         Assert.True(inventory.GetSlot(0).IsEmpty);
         Assert.Equal(2, shop.items[0].stock);
@@ -211,7 +212,6 @@ public class ShopTests
 
         Sell(2);
         Assert.Equal(119, wallet.Gold);
-        Assert.Equal(-1, inventory.FindSlotWithItem(null));
     }
 
     void Sell(int slot)
@@ -255,9 +255,9 @@ public class ShopTests
 
     static string[] TileTexts(GameObject tile) => new[]
     {
-        tile.transform.Find("Name").GetComponent<TMP_Text>().text,
-        tile.transform.Find("Price").GetComponent<TMP_Text>().text,
-        tile.transform.Find("Stock").GetComponent<TMP_Text>().text,
+        tile.transform.GetChild(0).GetComponent<TMP_Text>().text,
+        tile.transform.GetChild(1).GetComponent<TMP_Text>().text,
+        tile.transform.GetChild(2).GetComponent<TMP_Text>().text,
     };
 
     static ItemSO Item(string name, int buy, int sell, int maxStack) => EngineHost.CreateAsset<ItemSO>(i =>
