@@ -8,7 +8,7 @@ using TMPro;
 /// by a drag, and carries the input and output endpoints its links attach to.
 /// </summary>
 [RequireComponent(typeof(RectTransform))]
-public class ActionBlockUI : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
+public class ActionBlockUI : MonoBehaviour, IPointerClickHandler, IDragHandler
 {
     [Header("View")]
     [SerializeField] private TMP_Text title;
@@ -58,10 +58,6 @@ public class ActionBlockUI : MonoBehaviour, IPointerClickHandler, IBeginDragHand
         ActionSelectionManager.Instance.Select(this);
     }
 
-    public void OnBeginDrag(PointerEventData eventData)
-    {
-    }
-
     /// <summary>
     /// Moves the block with the pointer and keeps Position in step, so it is saved where it was
     /// left.
@@ -70,9 +66,5 @@ public class ActionBlockUI : MonoBehaviour, IPointerClickHandler, IBeginDragHand
     {
         rectTransform.anchoredPosition += eventData.delta;
         Data.Position = rectTransform.anchoredPosition;
-    }
-
-    public void OnEndDrag(PointerEventData eventData)
-    {
     }
 }

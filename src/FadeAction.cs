@@ -21,6 +21,7 @@ public class FadeAction : EventActionComponent
     
     public override IEnumerator Execute(EventContext ctx)
     {
+        isEnd = false;
         // Subscribed before Fade() so the callbacks are in place before the fade begins.
         fadeControl.OnFade += Fade;
         fadeControl.OnFadeEnd += OnFadeEnd;

@@ -69,7 +69,6 @@ public class ProgrammingPanelController : MonoBehaviour
     /// </summary>
     public void BuildActions(RobotProgram program)
     {
-        selectionManager.Deselect();
         foreach (var block in blocks)
         {
             Destroy(block.gameObject);
@@ -126,8 +125,7 @@ public class ProgrammingPanelController : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the block with its links in both directions; it is deselected first so the
-    /// selection never points at a removed block.
+    /// Removes the selected block with its links in both directions.
     /// </summary>
     private void DeleteBlock(ActionBlockUI block)
     {
@@ -135,8 +133,6 @@ public class ProgrammingPanelController : MonoBehaviour
         connectionManager.RemoveConnectionsRelatedFrom(id);
         connectionManager.RemoveConnectionsRelatedTo(id);
         blocks.Remove(block);
-
-        selectionManager.Deselect();
         Destroy(block.gameObject);
         OnContentChanged?.Invoke();
     }

@@ -218,6 +218,15 @@ public class DialogueTests
         player.SetInput(new Vector2(1f, 0f));
         EngineHost.Run(0.5f);
         Assert.True(player.transform.position.x > 0.1f);
+
+        // The dropped queue stays dropped: the next dialogue's end starts nothing.
+        var c = Dialogue(Line("From C", "neutral", 0f, null));
+        manager.PlayDialogue(c);
+        EngineHost.Run(0.5f);
+        EngineHost.PressKey(KeyCode.E);
+        EngineHost.Run(0.5f);
+        Assert.Equal(new[] { a, c }, started);
+        Assert.False(manager.IsPlaying());
     }
 
     DialogueSO.Replica Line(string text, string emotion, float cps, string onFinish)

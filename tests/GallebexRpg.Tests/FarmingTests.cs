@@ -38,7 +38,8 @@ public class FarmingTests
     {
         var tile = new GameObject("Tile").AddComponent<FarmTile>();
         tile.transform.position = position;
-        Set(tile, "defaultWaterDuration", 3.5f);
+        // 2.5 s of water spans 2 or 3 one-second ticks, whatever the tick phase: the wet crop ends in stage 1.
+        Set(tile, "defaultWaterDuration", 2.5f);
         if (crop != null)
         {
             var go = new GameObject("Crop", typeof(SpriteRenderer));
@@ -82,9 +83,9 @@ public class FarmingTests
         Assert.Equal(1, rains);
         Assert.Equal(FarmTile.SoilState.Watered, tileA.soilState);
         Assert.Equal(FarmTile.SoilState.Watered, tileB.soilState);
-        Assert.Equal(3.5f, tileA.waterTimer);
+        Assert.Equal(2.5f, tileA.waterTimer);
 
-        EngineHost.Run(4f);
+        EngineHost.Run(3f);
         Assert.Equal(FarmTile.SoilState.Dry, tileA.soilState);
         Assert.Equal(FarmTile.SoilState.Dry, tileB.soilState);
         Assert.Equal(0f, tileB.waterTimer);
@@ -145,7 +146,7 @@ public class FarmingTests
     {
         BuildFarm();
         tileA.ApplyWater(0f);
-        Assert.Equal(3.5f, tileA.waterTimer);
+        Assert.Equal(2.5f, tileA.waterTimer);
         tileA.ApplyWater(1f);
         EngineHost.Run(0.9f);
         Assert.Equal(FarmTile.SoilState.Watered, tileA.soilState);

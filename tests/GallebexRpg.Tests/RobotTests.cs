@@ -12,8 +12,7 @@ using Xunit;
 
 public class RobotTests
 {
-    // Screen points: drops of blocks A, B, C, D (200x100; input/output at the left/right edge, 25 up),
-    // a point on the library (off the panel) and an empty spot of the panel.
+    // Screen points: block drops (200x100, input/output on the left/right edge, 25 up), off the panel, background.
     static readonly Vector2 A = new Vector2(800, 800), B = new Vector2(1300, 800), C = new Vector2(1050, 300),
         D = new Vector2(1500, 300), Off = new Vector2(200, 300), Bg = new Vector2(1700, 150), Top = new Vector2(0, 30);
     static readonly Vector2 PanelCenter = new Vector2(1160, 540);
@@ -48,21 +47,21 @@ public class RobotTests
             Preset("chop", "Chop", "axe"),
         });
 
-        var block = EngineHost.CreatePrefab("Block", typeof(RectTransform), typeof(ActionBlockUI));
+        var block = EngineHost.CreatePrefab("Block", typeof(RectTransform), typeof(ActionBlockUI)).GetComponent<ActionBlockUI>();
         ((RectTransform)block.transform).sizeDelta = new Vector2(200, 100);
-        Set(block.GetComponent<ActionBlockUI>(), "title", Plain<TextMeshProUGUI>(block.transform));
-        Set(block.GetComponent<ActionBlockUI>(), "icon", Plain<Image>(block.transform));
+        Set(block, "title", Plain<TextMeshProUGUI>(block.transform));
+        Set(block, "icon", Plain<Image>(block.transform));
         foreach (var (name, x, role) in new[] { ("inputEndpoint", -100, ConnectionEndpoint.EndpointRole.Input), ("outputEndpoint", 100, ConnectionEndpoint.EndpointRole.Output) })
         {
             var end = UI(name, block.transform, x, 25, 20, 20, typeof(ConnectionEndpoint)).GetComponent<ConnectionEndpoint>();
             Set(end, "role", role);
-            Set(end, "parentBlock", block.GetComponent<ActionBlockUI>());
-            Set(block.GetComponent<ActionBlockUI>(), name, end);
+            Set(end, "parentBlock", block);
+            Set(block, name, end);
         }
-        var item = EngineHost.CreatePrefab("Item", typeof(RectTransform), typeof(ActionLibraryItemUI));
+        var item = EngineHost.CreatePrefab("Item", typeof(RectTransform), typeof(ActionLibraryItemUI)).GetComponent<ActionLibraryItemUI>();
         ((RectTransform)item.transform).sizeDelta = new Vector2(300, 80);
-        Set(item.GetComponent<ActionLibraryItemUI>(), "title", Plain<TextMeshProUGUI>(item.transform));
-        Set(item.GetComponent<ActionLibraryItemUI>(), "icon", Plain<Image>(item.transform));
+        Set(item, "title", Plain<TextMeshProUGUI>(item.transform));
+        Set(item, "icon", Plain<Image>(item.transform));
         var line = EngineHost.CreatePrefab("Line", typeof(RectTransform), typeof(Image), typeof(ConnectionLineUI));
         Set(line.GetComponent<ConnectionLineUI>(), "lineImage", line.GetComponent<Image>());
         var parameters = EngineHost.CreatePrefab("Params", typeof(RectTransform), typeof(ParametersPanelUI));
@@ -72,11 +71,16 @@ public class RobotTests
         var ppUI = parameters.GetComponent<ParametersPanelUI>();
         Set(ppUI, "rootPanel", body);
         Set(ppUI, "fieldsContainer", UI("Fields", body.transform, 0, 0, 100, 100).transform);
-        Set(ppUI, "intParameterPrefab", FieldPrefab(typeof(IntParameterField), typeof(TMP_InputField), "inputField"));
-        Set(ppUI, "floatParameterPrefab", FieldPrefab(typeof(FloatParameterField), typeof(TMP_InputField), "inputField"));
-        Set(ppUI, "boolParameterPrefab", FieldPrefab(typeof(BoolParameterField), typeof(Toggle), "toggle"));
-        Set(ppUI, "enumParameterPrefab", FieldPrefab(typeof(EnumParameterField), typeof(TMP_Dropdown), "dropdown"));
-        Set(ppUI, "stringParameterPrefab", FieldPrefab(typeof(StringParameterField), typeof(TMP_InputField), "inputField"));
+        foreach (var (kind, field, control, member) in new[] { ("int", typeof(IntParameterField), typeof(TMP_InputField), "inputField"),
+            ("float", typeof(FloatParameterField), typeof(TMP_InputField), "inputField"), ("bool", typeof(BoolParameterField), typeof(Toggle), "toggle"),
+            ("enum", typeof(EnumParameterField), typeof(TMP_Dropdown), "dropdown"), ("string", typeof(StringParameterField), typeof(TMP_InputField), "inputField") })
+        {
+            var prefab = EngineHost.CreatePrefab(field.Name, field);
+            var go = new GameObject("Control", control);
+            go.transform.SetParent(prefab.transform, false);
+            Set(prefab.GetComponent(field), member, go.GetComponent(control));
+            Set(ppUI, kind + "ParameterPrefab", prefab);
+        }
 
         new GameObject("EventSystem", typeof(EventSystem));
         canvas = UI("Canvas", null, 960, 540, 1920, 1080, typeof(Canvas), typeof(GraphicRaycaster)).transform;
@@ -100,12 +104,12 @@ public class RobotTests
         Set(pm, "connectionManager", connections);
         Set(panel, "programmingManager", pm);
         Set(panel, "content", content);
-        Set(panel, "blockPrefab", block.GetComponent<ActionBlockUI>());
+        Set(panel, "blockPrefab", block);
         Set(panel, "connectionManager", connections);
         Set(panel, "selectionManager", selection);
         Set(library, "programmingPanelController", panel);
         Set(library, "itemsContainer", items);
-        Set(library, "itemPrefab", item);
+        Set(library, "itemPrefab", item.gameObject);
         Set(library, "dragGhostPrefab", EngineHost.CreatePrefab("Ghost", typeof(RectTransform)).transform);
         Set(connections, "linesRoot", lines);
         Set(connections, "linePrefab", line.GetComponent<ConnectionLineUI>());
@@ -146,12 +150,13 @@ public class RobotTests
         Assert.Equal(A, (Vector2)ghost.position);
         EngineHost.PointerUp(A);
         Assert.True(ghost == null);
-        Drop("Begin", B);
+        Drop("Begin", B - Top);
+        EngineHost.Drag(B, B + Top);
         Drop("Move", Off);
         var actions = panel.GetRobotActionsOnPanel();
         Assert.Equal(new[] { "move", "begin" }, actions.Select(x => x.Id));
         Assert.NotEqual(actions[0].InstanceId, actions[1].InstanceId);
-        Assert.Equal(A - PanelCenter, actions[0].Position);
+        Assert.Equal((A - PanelCenter, B - PanelCenter), (actions[0].Position, actions[1].Position));
         Assert.Equal("Действий: 2/3", countText.text);
         Drop("Water", C);
         Drop("Water", D);
@@ -310,15 +315,6 @@ public class RobotTests
         new RobotActionPreset { robotComponentId = tool, robotActionData = new RobotActionData { Id = id, TypeName = typeName, icon = new Sprite(), Parameters = ps.ToList() } };
 
     static ParameterData P(string key, ParameterType type, string value) => new ParameterData(key, key, type, false) { ValueAsString = value };
-
-    static GameObject FieldPrefab(Type field, Type control, string member)
-    {
-        var prefab = EngineHost.CreatePrefab(field.Name, field);
-        var go = new GameObject("Control", control);
-        go.transform.SetParent(prefab.transform, false);
-        Set(prefab.GetComponent(field), member, go.GetComponent(control));
-        return prefab;
-    }
 
     static GameObject UI(string name, Transform parent, float x, float y, float w, float h, params Type[] types)
     {

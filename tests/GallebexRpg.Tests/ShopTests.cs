@@ -197,7 +197,7 @@ public class ShopTests
     [Fact]
     public void Selling_PaysTheEntryOverrideElseTheItemPrice_AndRestocksLimitedEntries()
     {
-        inventory.AddItem(berry, 1);
+        inventory.AddItem(berry, 2);
         inventory.AddItem(hoe, 1);
         inventory.AddItem(stone, 1);
         shopUI.ShowShop(shop);
@@ -205,20 +205,22 @@ public class ShopTests
         Sell(0);
         Assert.Equal(105, wallet.Gold);
         Assert.Equal(6, shop.items[2].stock);
+        Assert.Equal(1, inventory.GetSlot(0).count);
 
         Sell(1);
         Assert.Equal(117, wallet.Gold);
+        Assert.True(inventory.GetSlot(1).IsEmpty);
         Assert.Equal(1, shop.items[1].stock);
 
         Sell(2);
         Assert.Equal(119, wallet.Gold);
+        Assert.True(inventory.GetSlot(2).IsEmpty);
     }
 
     void Sell(int slot)
     {
         inventoryUI.SelectSlot(slot);
         shopUI.OnSellSelectedSlot();
-        Assert.True(inventory.GetSlot(slot).IsEmpty);
     }
 
     void AssertNothingBought(int gold, int stock)
