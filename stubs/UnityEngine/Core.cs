@@ -8,7 +8,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static float time { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
@@ -43,10 +43,7 @@ namespace UnityEngine
         public static Vector3 mousePosition => EngineHost.mousePosition;
         public static bool GetKey(KeyCode key) => EngineHost.keysHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => EngineHost.keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => EngineHost.keysUp.Contains(key);
-        public static bool GetMouseButton(int button) => button == 0 && EngineHost.mouseHeld;
         public static bool GetMouseButtonDown(int button) => button == 0 && EngineHost.mouseDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && EngineHost.mouseUp;
 
         /// <summary>"Horizontal" from A/D and the left/right arrows, "Vertical" from S/W and the down/up arrows.</summary>
         public static float GetAxisRaw(string axisName)
@@ -74,13 +71,11 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Write(message, LogType.Log);
-        public static void Log(object message, Object context) => Write(message, LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogError(object message, Object context) => Write(message, LogType.Error);
         public static void LogException(Exception exception) => Write(exception, LogType.Exception);
-        public static void LogException(Exception exception, Object context) => Write(exception, LogType.Exception);
 
         static void Write(object message, LogType type)
         {

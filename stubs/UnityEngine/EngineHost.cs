@@ -18,8 +18,7 @@ namespace UnityEngine
         internal static bool Loaded;
         internal static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
-        internal static bool mouseHeld, mouseDown, mouseUp;
+        internal static bool mouseHeld, mouseDown;
         internal static Vector2 mousePosition;
 
         enum PointerAction { None, Down, Move, Up }
@@ -41,8 +40,8 @@ namespace UnityEngine
             Loaded = false;
             Time.Reset();
             fixedAccumulator = 0f;
-            keysHeld.Clear(); keysDown.Clear(); keysUp.Clear();
-            mouseHeld = mouseDown = mouseUp = false;
+            keysHeld.Clear(); keysDown.Clear();
+            mouseHeld = mouseDown = false;
             mousePosition = Vector2.zero;
             pendingPointer = PointerAction.None;
             pointer = null; pressed = dragged = null; dragging = false;
@@ -110,8 +109,8 @@ namespace UnityEngine
 
             foreach (var obj in toDestroy.ToArray()) DestroyNow(obj);
             toDestroy.Clear();
-            keysDown.Clear(); keysUp.Clear();
-            mouseDown = mouseUp = false;
+            keysDown.Clear();
+            mouseDown = false;
         }
 
         /// <summary>Frames of deltaTime until the given time has passed.</summary>
@@ -127,7 +126,6 @@ namespace UnityEngine
             keysHeld.Add(key);
             Step();
             keysHeld.Remove(key);
-            keysUp.Add(key);
         }
 
         public static void HoldKey(KeyCode key)
@@ -137,7 +135,7 @@ namespace UnityEngine
 
         public static void ReleaseKey(KeyCode key)
         {
-            if (keysHeld.Remove(key)) keysUp.Add(key);
+            keysHeld.Remove(key);
         }
 
         public static void PointerDown(Vector2 screenPoint) => PointerFrame(PointerAction.Down, screenPoint);
@@ -161,8 +159,8 @@ namespace UnityEngine
         {
             pendingPointer = action;
             if (action == PointerAction.Down) { mouseDown = true; mouseHeld = true; }
-            if (action == PointerAction.Up) { mouseUp = true; mouseHeld = false; }
-            pointer ??= new PointerEventData(EventSystem.current) { position = screenPoint, pressPosition = screenPoint };
+            if (action == PointerAction.Up) { mouseHeld = false; }
+            pointer ??= new PointerEventData(EventSystem.current) { position = screenPoint };
             pointer.delta = screenPoint - pointer.position;
             pointer.position = screenPoint;
             mousePosition = screenPoint;
@@ -179,7 +177,6 @@ namespace UnityEngine
             var hit = Raycast(ev.position, null).FirstOrDefault();
             if (action == PointerAction.Down)
             {
-                ev.pressPosition = ev.position;
                 pressed = Execute<IPointerDownHandler>(hit, h => h.OnPointerDown(ev)) ?? Handler<IPointerClickHandler>(hit);
                 dragged = Handler<IDragHandler>(hit);
                 dragging = false;

@@ -20,7 +20,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public bool used { get; private set; }
 
         public void Use() => used = true;

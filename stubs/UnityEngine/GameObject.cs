@@ -11,8 +11,6 @@ namespace UnityEngine
         internal bool isPrefab;
         bool active = true;
 
-        public GameObject() : this("New Game Object") { }
-
         /// <summary>A new object enters the scene; in a loaded scene its components wake at once.</summary>
         public GameObject(string name, params Type[] components) : this(name, true)
         {
@@ -27,7 +25,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; internal set; }
-        public GameObject gameObject => this;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 

@@ -37,10 +37,7 @@ namespace UnityEngine
     /// <summary>There is no sound device: each play is recorded in playedClips.</summary>
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public readonly List<AudioClip> playedClips = new List<AudioClip>();
-
-        public void Play() => playedClips.Add(clip);
 
         public void PlayOneShot(AudioClip clip) => playedClips.Add(clip);
     }

@@ -15,15 +15,12 @@ namespace UnityEngine
         public Transform parent
         {
             get => parentTransform;
-            set => SetParent(value, true);
         }
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
-        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
 
         public Vector3 position
         {
@@ -33,7 +30,6 @@ namespace UnityEngine
 
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Quaternion rotation { get => m_LocalRotation; set => m_LocalRotation = value; }
-        public Vector3 forward => m_LocalRotation * Vector3.forward;
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -94,8 +90,6 @@ namespace UnityEngine
             localPoint = screenPoint - (Vector2)rect.position;
             return true;
         }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => rect.ContainsScreenPoint(screenPoint);
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) => rect.ContainsScreenPoint(screenPoint);
     }
