@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static SceneWiring;
 
 public class DialogueTests
 {
@@ -245,7 +245,4 @@ public class DialogueTests
         go.transform.SetParent(parent.transform);
         return go.AddComponent<T>();
     }
-
-    static void Set(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }

@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static SceneWiring;
 
 public class EventTests
 {
@@ -271,10 +272,5 @@ public class EventTests
     {
         for (int i = 0; i < 600 && !done(); i++) EngineHost.Step();
         Assert.True(done());
-    }
-
-    private static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static SceneWiring;
 
 public class FarmingTests
 {
@@ -14,12 +14,6 @@ public class FarmingTests
     {
         EngineHost.NewScene();
         GlobalEventBus.Clear();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-            .SetValue(target, value);
     }
 
     static CropSO MakeCrop(string id, bool needsWater, ItemSO seed = null)

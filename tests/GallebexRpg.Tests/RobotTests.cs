@@ -3,12 +3,12 @@ using System.Collections;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneWiring;
 
 public class RobotTests
 {
@@ -331,10 +331,5 @@ public class RobotTests
         var go = new GameObject(typeof(T).Name, typeof(T));
         go.transform.SetParent(parent, false);
         return go.GetComponent<T>();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 }

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
-using System.Reflection;
 using GallebexRpg.Shop;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneWiring;
 
 public class ShopTests
 {
@@ -277,15 +277,5 @@ public class ShopTests
         go.transform.SetParent(parent.transform);
         ((RectTransform)go.transform).sizeDelta = new Vector2(40, 20);
         return go.GetComponent<T>();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
     }
 }
