@@ -24,11 +24,11 @@ public class BoolParameterField : MonoBehaviour, IParameterField
         Unbind();
         bound = data;
         if (label != null) label.text = data.DisplayName;
-        // Read-only parameters show their value but cannot be changed.
-        toggle.interactable = !bound.isConstant;
 
         if (toggle != null)
         {
+            // Read-only parameters show their value but cannot be changed.
+            toggle.interactable = !bound.isConstant;
             // isOn is set before the listener is added, so loading a value never calls SetBool
             // back into the data.
             toggle.isOn = data.GetBool();

@@ -41,8 +41,8 @@ public class ConnectionEndpoint : MonoBehaviour, IPointerDownHandler, IPointerUp
             if (manager != null)
             {
                 // An output keeps at most one outgoing link: pressing it again removes its
-                // existing links before drawing a new one.
-                if (isConnected) {
+                // existing links before drawing a new one, links restored or created in code too.
+                if (isConnected || manager.GetAllConnectionData().Exists(c => c.FromActionId == parentBlock.Data.InstanceId)) {
                     // Очищаємо попередні зв'язки
                     manager.RemoveConnectionsRelatedFrom(parentBlock.Data.InstanceId);
                 }

@@ -67,8 +67,7 @@ public class ConnectionLineUI : MonoBehaviour
         if (startPoint == null) return;
 
         Vector3 fromWorld = startPoint.position;
-        // The temporary end is a screen position treated as a world point; for an overlay canvas
-        // world and screen coordinates coincide.
+        // The temporary end is already a screen position and is used as one below.
         Vector3 toWorld = (endPoint != null) ? endPoint.position : (Vector3)tempEndScreenPos;
 
         // Convert world pos to parent's local anchoredPosition.
@@ -76,7 +75,7 @@ public class ConnectionLineUI : MonoBehaviour
 
         // get screen point of both ends
         Vector2 aScreen = RectTransformUtility.WorldToScreenPoint(rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : rootCanvas.worldCamera, fromWorld);
-        Vector2 bScreen = RectTransformUtility.WorldToScreenPoint(rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : rootCanvas.worldCamera, toWorld);
+        Vector2 bScreen = endPoint == null ? tempEndScreenPos : RectTransformUtility.WorldToScreenPoint(rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : rootCanvas.worldCamera, toWorld);
 
         // convert both screen points to local coordinates for the parent rect
         RectTransformUtility.ScreenPointToLocalPointInRectangle(parentRT, aScreen, rootCanvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : rootCanvas.worldCamera, out Vector2 aLocal);

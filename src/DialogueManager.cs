@@ -73,7 +73,10 @@ public class DialogueManager : MonoBehaviour
         // Raised before the coroutine starts, so listeners run before the panel is shown.
         OnDialogueStarted?.Invoke(dialogue, initiator);
         // Запуск корутину проигрывания
-        runningCoroutine = StartCoroutine(RunDialogue(dialogue, initiator));
+        Coroutine routine = StartCoroutine(RunDialogue(dialogue, initiator));
+        // A dialogue that ended before its first yield has already cleared CurrentDialogue, and
+        // its finished handle is not kept.
+        if (CurrentDialogue == dialogue) runningCoroutine = routine;
     }
 
     private IEnumerator RunDialogue(DialogueSO dialogue, GameObject initiator)
@@ -82,6 +85,7 @@ public class DialogueManager : MonoBehaviour
         if (visualizer == null)
         {
             Debug.LogWarning("DialogueManager: visualizer not assigned");
+            EndCurrentDialogue();
             yield break;
         }
 

@@ -23,6 +23,7 @@ public class DialogueVisualizer : MonoBehaviour
     public bool canSkipTyping = true;
 
     private Coroutine typingRoutine;
+    private Coroutine avatarFadeRoutine;
     private string _lastFullText = string.Empty;
     private bool _nextBtn = false;
     private bool _typingFinished = false;
@@ -147,10 +148,12 @@ public class DialogueVisualizer : MonoBehaviour
 
             if (avatarCanvasGroup != null)
             {
+                // A fade still running from the last replica would overwrite this one's alpha.
+                if (avatarFadeRoutine != null) StopCoroutine(avatarFadeRoutine);
                 if (replica.avatarAnimation == DialogueSO.AvatarAnimType.FadeIn)
                 {
                     avatarCanvasGroup.alpha = 0f;
-                    StartCoroutine(FadeCanvas(avatarCanvasGroup, 0f, 1f, 0.18f));
+                    avatarFadeRoutine = StartCoroutine(FadeCanvas(avatarCanvasGroup, 0f, 1f, 0.18f));
                 }
                 else
                 {
@@ -182,7 +185,7 @@ public class DialogueVisualizer : MonoBehaviour
         // runs alongside it.
         if (replica.avatarAnimation == DialogueSO.AvatarAnimType.FadeOut && avatarCanvasGroup != null)
         {
-            StartCoroutine(FadeCanvas(avatarCanvasGroup, avatarCanvasGroup.alpha, 0f, 0.18f));
+            avatarFadeRoutine = StartCoroutine(FadeCanvas(avatarCanvasGroup, avatarCanvasGroup.alpha, 0f, 0.18f));
         }
 
         if (replica.waitForPlayer)

@@ -20,12 +20,12 @@ public class EnumParameterField : MonoBehaviour, IParameterField
         Unbind();
         bound = data;
         if (label != null) label.text = data.DisplayName;
-        dropdown.interactable = !bound.isConstant;
 
         // An empty option list gets one placeholder entry so the dropdown always has something to
         // select; the stored index is clamped into the option range.
         if (dropdown != null)
         {
+            dropdown.interactable = !bound.isConstant;
             dropdown.ClearOptions();
             var options = new List<string>(data.EnumOptions ?? new List<string>());
             if (options.Count == 0) options.Add("<empty>");

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-[DisallowMultipleComponent]
 public abstract class EventActionComponent : MonoBehaviour
 {
     [Tooltip("Отображаемое имя шага (для удобства отладки)")]

@@ -47,7 +47,8 @@ public class EventManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Cancels every run of the sequence: its running step is stopped and no later step runs.
+    /// Cancels every run of the sequence: its running step gets a frame to end, is then stopped,
+    /// and no later step runs.
     /// </summary>
     public void CancelSequence(EventSequence sequence)
     {
@@ -68,16 +69,20 @@ public class EventManager : MonoBehaviour
             if (movement != null) movement.LockMovement(true);
 
             bool done = false;
+            bool cancelSeen = false;
             Coroutine step = StartCoroutine(RunStep(action.Execute(ctx), () => done = true));
             for (float elapsed = 0f; !done; elapsed += Time.deltaTime)
             {
                 bool timedOut = stepTimeout > 0f && elapsed >= stepTimeout && action.CanBeInterrupted;
-                if (ctx.cancelRequested || timedOut)
+                if (cancelSeen || timedOut)
                 {
                     if (action.CanBeInterrupted) action.OnStop(ctx);
                     StopCoroutine(step);
                     break;
                 }
+                // A cancelled step gets one frame to end itself, as a ParallelAction stops its
+                // children, before it is stopped.
+                cancelSeen = ctx.cancelRequested;
                 yield return null;
             }
         }

@@ -29,7 +29,7 @@ public class FadeAction : EventActionComponent
         fadeControl.SetParams(fadeInTime ,darkTime, fadeOutTime);
         fadeControl.Fade();
 
-        while (!isEnd)
+        while (!isEnd && !ctx.cancelRequested)
         {
             yield return null;
         }

@@ -19,10 +19,10 @@ public class FloatParameterField : MonoBehaviour, IParameterField
         Unbind();
         bound = data;
         if (label != null) label.text = data.DisplayName;
-        inputField.interactable = !bound.isConstant;
 
         if (inputField != null)
         {
+            inputField.interactable = !bound.isConstant;
             inputField.text = data.ValueAsString;
             inputField.onEndEdit.AddListener(OnEndEdit);
         }

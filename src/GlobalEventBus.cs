@@ -13,7 +13,7 @@ public static class GlobalEventBus
     /// Keys are ordinal and case-sensitive: "Farm_Rain" and "farm_rain" are different events.
     /// </summary>
     static readonly Dictionary<string, Action<object>> s_events = new Dictionary<string, Action<object>>(StringComparer.Ordinal);
-    static readonly Dictionary<Delegate, Action<object>> s_wrapperMap = new Dictionary<Delegate, Action<object>>();
+    static readonly Dictionary<(string, Delegate), List<Action<object>>> s_wrapperMap = new Dictionary<(string, Delegate), List<Action<object>>>();
     static readonly object s_lock = new object();
 
     public static void Subscribe(string eventName, Action<object> handler)
@@ -68,7 +68,10 @@ public static class GlobalEventBus
                 if (obj is T t) callback(t);
                 else if (obj == null && default(T) == null) callback((T)obj);
             };
-            s_wrapperMap[callback] = wrapper;
+            // Wrappers are kept per event and callback, one for each subscription.
+            if (!s_wrapperMap.TryGetValue((eventName, callback), out var wrappers))
+                s_wrapperMap[(eventName, callback)] = wrappers = new List<Action<object>>();
+            wrappers.Add(wrapper);
             // Re-entering s_lock here is allowed because a C# lock is reentrant on the same
             // thread.
             Subscribe(eventName, wrapper);
@@ -80,10 +83,11 @@ public static class GlobalEventBus
         if (string.IsNullOrEmpty(eventName) || callback == null) return;
         lock (s_lock)
         {
-            if (s_wrapperMap.TryGetValue(callback, out var wrapper))
+            if (s_wrapperMap.TryGetValue((eventName, callback), out var wrappers))
             {
-                Unsubscribe(eventName, wrapper);
-                s_wrapperMap.Remove(callback);
+                Unsubscribe(eventName, wrappers[wrappers.Count - 1]);
+                wrappers.RemoveAt(wrappers.Count - 1);
+                if (wrappers.Count == 0) s_wrapperMap.Remove((eventName, callback));
             }
         }
     }

@@ -19,10 +19,10 @@ public class IntParameterField : MonoBehaviour, IParameterField
         Unbind();
         bound = data;
         if (label != null) label.text = data.DisplayName;
-        inputField.interactable = !bound.isConstant;
 
         if (inputField != null)
         {
+            inputField.interactable = !bound.isConstant;
             // Limits typing to integers; OnEndEdit still parses again and restores the stored
             // value on failure, for example an empty box.
             inputField.contentType = TMP_InputField.ContentType.IntegerNumber;

@@ -54,15 +54,15 @@ public class MovementController : MonoBehaviour
         float accel = (desiredVelocity.sqrMagnitude > currentVelocity.sqrMagnitude)
             ? settings.acceleration
             : settings.deceleration;
-        // currentVelocity is already in max-speed units, and the force multiplies by maxSpeed
-        // again, e.g. 4 x 4 = 16 before sprint.
+        // currentVelocity is the speed in units per second, reached at that rate; the body moves
+        // by it each step, as in DoStopPhysics, so it settles at maxSpeed (times the sprint).
         currentVelocity = Vector3.MoveTowards(currentVelocity, desiredVelocity, accel * Time.fixedDeltaTime);
         
         // Squared threshold avoids a square root; 0.01 means speeds under 0.01 snap to zero.
         if (currentVelocity.sqrMagnitude < settings.stopThreshold * settings.stopThreshold)
             currentVelocity = Vector3.zero;
         
-        rb.AddForce(currentVelocity * settings.maxSpeed * (isSprint ? settings.sprintMultiplier : 1f));
+        rb.MovePosition(rb.position + currentVelocity * (isSprint ? settings.sprintMultiplier : 1f) * Time.fixedDeltaTime);
         
         if (orientToMovement && currentVelocity.sqrMagnitude > 0.0001f)
         {

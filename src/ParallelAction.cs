@@ -30,8 +30,9 @@ public class ParallelAction : EventActionComponent
                 completed[index] = true;
                 continue;
             }
-            // The coroutines run on the manager so they can be stopped through it on cancel.
-            coroutines[index] = ctx.manager.StartCoroutine(RunAction(act, ctx, () => completed[index] = true));
+            // The coroutines run on the manager so they can be stopped through it on cancel. A child
+            // cut short by a cancel is not counted done, so the loop below still stops it.
+            coroutines[index] = ctx.manager.StartCoroutine(RunAction(act, ctx, () => completed[index] = !ctx.cancelRequested));
         }
 
         while (!AllCompleted(completed))

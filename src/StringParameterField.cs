@@ -29,13 +29,12 @@ public class StringParameterField : MonoBehaviour, IParameterField
             placeholder.text = "";
         }
 
-        inputField.interactable = !bound.isConstant;
-
         if (inputField != null)
         {
+            inputField.interactable = !bound.isConstant;
             inputField.onEndEdit.AddListener(OnEndEdit);
-            // A MaxLength of zero or less means no limit.
-            if (data.MaxLength > 0) inputField.characterLimit = data.MaxLength;
+            // A MaxLength of zero or less means no limit, and clears a limit from an earlier bind.
+            inputField.characterLimit = Mathf.Max(0, data.MaxLength);
             inputField.text = data.ValueAsString;
         }
     }

@@ -229,6 +229,21 @@ public class DialogueTests
         Assert.False(manager.IsPlaying());
     }
 
+    [Fact]
+    public void DialogueThatEndsAtOnceLetsTheNextPlay()
+    {
+        manager.visualizer = null;
+        manager.PlayDialogue(Dialogue(Line("Unseen", "neutral", 0f, null)));
+        Assert.False(manager.IsPlaying());
+        manager.visualizer = vis;
+        manager.PlayDialogue(Dialogue());
+        Assert.False(manager.IsPlaying());
+
+        manager.PlayDialogue(Dialogue(Line("Next", "neutral", 0f, null)));
+        EngineHost.Run(0.5f);
+        Assert.Equal("Next", vis.dialogueText.text);
+    }
+
     DialogueSO.Replica Line(string text, string emotion, float cps, string onFinish)
     {
         if (onFinish != null)

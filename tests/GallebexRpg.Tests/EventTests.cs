@@ -147,6 +147,27 @@ public class EventTests
     }
 
     [Fact]
+    public void CancelDuringAParallelClosesItsShop()
+    {
+        var market = new GameObject("Market").AddComponent<EventSequence>();
+        market.sequenceId = "market";
+        var parallel = Child<ParallelAction>(market.transform);
+        var open = Child<OpenShopAction>(parallel.transform);
+        open.shopkeeper = intro.GetComponentInChildren<OpenShopAction>().shopkeeper;
+        open.shopUI = shopUI;
+        Child<WaitAction>(parallel.transform).seconds = 5f;
+        EngineHost.LoadScene();
+
+        GlobalEventBus.Subscribe("Shop_Closed", _ => Note("closed"));
+        GlobalEventBus.Invoke("market", player);
+        EngineHost.Run(0.2f);
+        manager.CancelSequence(market);
+        EngineHost.Run(0.2f);
+        Assert.Equal(new[] { "shop", "closed" }, log);
+        Assert.False(Locked());
+    }
+
+    [Fact]
     public void StepPastTheTimeoutIsStoppedAndTheNextRuns()
     {
         Set(manager, "stepTimeout", 0.5f);
@@ -202,6 +223,18 @@ public class EventTests
         GlobalEventBus.Unsubscribe<string>("e", onText);
         GlobalEventBus.Invoke("e", "again");
         Assert.Equal(3, got.Count);
+
+        // One callback on two events, and twice on one: each unsubscribe removes one.
+        GlobalEventBus.Subscribe<string>("e", onText);
+        GlobalEventBus.Subscribe<string>("f", onText);
+        GlobalEventBus.Subscribe<string>("f", onText);
+        GlobalEventBus.Unsubscribe<string>("e", onText);
+        GlobalEventBus.Unsubscribe<string>("f", onText);
+        GlobalEventBus.Invoke("e", "x");
+        GlobalEventBus.Invoke("f", "y");
+        GlobalEventBus.Unsubscribe<string>("f", onText);
+        GlobalEventBus.Invoke("f", "z");
+        Assert.Equal(new object[] { "text:hi", 7, "text:", "text:y" }, got);
     }
 
     [Fact]

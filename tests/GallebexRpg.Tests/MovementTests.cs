@@ -52,6 +52,18 @@ public class MovementTests
     }
 
     [Fact]
+    public void HeldInputSettlesAtMaxSpeedWithoutDrag()
+    {
+        Build();
+        body.drag = 0f;
+        EngineHost.HoldKey(KeyCode.D);
+        EngineHost.Run(2f);
+        float x = body.position.x;
+        EngineHost.Run(1f);
+        Assert.InRange(body.position.x - x, 3.9f, 4.1f);
+    }
+
+    [Fact]
     public void SprintGainsSpeedFasterAndOnlyAnInputProviderDrives()
     {
         float Speed(bool sprint)
@@ -61,7 +73,7 @@ public class MovementTests
             if (sprint)
                 EngineHost.HoldKey(KeyCode.LeftShift);
             EngineHost.Run(0.3f);
-            return body.velocity.x;
+            return body.position.x;
         }
         float walk = Speed(false);
         Assert.True(walk > 0.5f);

@@ -212,6 +212,9 @@ public class RobotTests
         Assert.Equal(new[] { idA, idB }, panel.GetRobotActionsOnPanel().Select(x => x.InstanceId));
         Assert.Equal((idA, idB), Link());
         Assert.Equal(1, lines.childCount);
+        // A restored link is replaced, not doubled, when its output is linked again.
+        EngineHost.Drag(Out(A), In(B));
+        Assert.Equal((idA, idB), Link());
         EngineHost.Click(In(B));
         pm.EndProgramming();
         Open(program, robot);
@@ -276,6 +279,28 @@ public class RobotTests
         EngineHost.Click(B + Top);
         Assert.Equal(("1", "0.5"), (Field<TMP_InputField>(0).text, Field<TMP_InputField>(1).text));
         Assert.Equal("1", presets.list[1].robotActionData.GetParameter("steps").ValueAsString);
+    }
+
+    [Fact]
+    public void FieldsWithoutTheirInputStillBind_AndRebindingDropsAnOldLimit()
+    {
+        var label = Plain<TextMeshProUGUI>(root.transform);
+        var steps = Plain<IntParameterField>(root.transform);
+        var name = Plain<StringParameterField>(root.transform);
+        Set(steps, "label", label);
+        steps.Bind(P("steps", ParameterType.Int, "1"));
+        Assert.Equal("steps", label.text);
+        Set(name, "label", label);
+        name.Bind(P("name", ParameterType.String, ""));
+        Assert.Equal("name", label.text);
+
+        var box = Plain<TMP_InputField>(root.transform);
+        Set(name, "inputField", box);
+        name.Bind(new ParameterData("name", "Name", ParameterType.String, false) { MaxLength = 5 });
+        var note = P("note", ParameterType.String, "");
+        name.Bind(note);
+        Edit(box, "HelloWorld");
+        Assert.Equal("HelloWorld", note.ValueAsString);
     }
 
     IEnumerator Tick()
