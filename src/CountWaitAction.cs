@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[AddComponentMenu("Events/Actions/CutsceneAction")]
+[AddComponentMenu("Events/Actions/CountWaitAction")]
 public class CountWaitAction : EventActionComponent
 {
     [SerializeField] private int needCount = 5;  
