@@ -18,9 +18,9 @@ public class CharacterFacade : MonoBehaviour
 
         // inputProvider is typed as MonoBehaviour for the Inspector, so the interface is checked
         // here; without a match Update does nothing.
-        if (inputProvider != null && inputProvider is IMovementInput)
+        if (inputProvider != null && inputProvider is IMovementInput movementInput)
         {
-            input = (IMovementInput)inputProvider;
+            input = movementInput;
         }
         else
         {
