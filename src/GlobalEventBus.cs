@@ -21,7 +21,7 @@ public static class GlobalEventBus
         if (string.IsNullOrEmpty(eventName) || handler == null) return;
         lock (s_lock)
         {
-            if (!s_events.TryGetValue(eventName, out var handlers)) handlers = null;
+            s_events.TryGetValue(eventName, out var handlers);
             // Delegates are immutable, so += builds a new chain that must be written back. Adding
             // the same handler twice makes it run twice.
             handlers += handler;
