@@ -1,6 +1,4 @@
 using UnityEngine;
-using System;
-using Object = UnityEngine.Object;
 using GallebexRpg.Core;
 
 [DisallowMultipleComponent]
