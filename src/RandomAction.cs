@@ -13,7 +13,6 @@ public class RandomAction : ParallelAction
         if (children.Count == 0) yield break;
 
         bool[] completed = new bool[children.Count];
-        Coroutine[] coroutines = new Coroutine[children.Count];
 
         // The int overload excludes the upper bound, so with 3 children the index is 0, 1 or 2.
         // Only that child runs.
@@ -21,7 +20,7 @@ public class RandomAction : ParallelAction
         EventActionComponent act = children[index];
         if (act == null) completed[index] = true;
 
-        coroutines[index] = ctx.manager.StartCoroutine(RunAction(act, ctx, () => completed[index] = true));
+        ctx.manager.StartCoroutine(RunAction(act, ctx, () => completed[index] = true));
 
         while (!completed[index])
             yield return null;
